@@ -16,7 +16,7 @@ static class Instalacao
     {
         // Aceita a pasta pai ("C:\Programas" -> "C:\Programas\CLP Lab"); se o usuário apontar direto
         // para a pasta "CLP Lab" (ou em uma pasta já existente), usa-a como está — evita "CLP Lab\CLP Lab".
-        destino = Path.GetFullPath(destino.Trim()).TrimEnd('\\');
+        destino = Path.GetFullPath(destino.Trim()).TrimEnd(Path.DirectorySeparatorChar);
         // A parent folder gets "CLP Lab" appended, while a path already ending in that name is
         // used as is, so "C:\Programas" and "C:\Programas\CLP Lab" both end at "C:\Programas\CLP
         // Lab".
@@ -29,9 +29,9 @@ static class Instalacao
         if (Directory.Exists(app)) Directory.Delete(app, true);
 
         Relatar(progresso, 3, "Copiando arquivos...");
-        // The trailing backslash makes the prefix check below reject sibling folders such as "CLP
+        // The trailing separator makes the prefix check below reject sibling folders such as "CLP
         // Lab2".
-        string raizCompleta = destino + "\\";
+        string raizCompleta = destino + Path.DirectorySeparatorChar;
         using (Stream pacote = Assembly.GetExecutingAssembly().GetManifestResourceStream("payload.zip"))
         using (ZipArchive zip = new ZipArchive(pacote, ZipArchiveMode.Read))
         {
@@ -40,8 +40,8 @@ static class Instalacao
             foreach (ZipArchiveEntry entrada in zip.Entries)
             {
                 feitos++;
-                string relativo = entrada.FullName.Replace('/', '\\');
-                if (relativo.EndsWith("\\")) continue; // entrada de pasta
+                string relativo = entrada.FullName.Replace('/', Path.DirectorySeparatorChar);
+                if (relativo.EndsWith(Path.DirectorySeparatorChar.ToString())) continue; // entrada de pasta
                 // Entries whose resolved path falls outside the installation folder, for example
                 // through "..", abort the install before anything is written.
                 string alvo = Path.GetFullPath(Path.Combine(destino, relativo));
@@ -93,8 +93,8 @@ static class Instalacao
     static void Atalho(string lnk, string alvo, string pastaTrabalho)
     {
         // Late binding through the WScript.Shell ProgID avoids referencing an interop assembly.
-        Type tipoShell = Type.GetTypeFromProgID("WScript.Shell");
-        object shell = Activator.CreateInstance(tipoShell);
+        object shell = Microsoft.VisualBasic.Interaction.CreateObject("WScript.Shell");
+        Type tipoShell = shell.GetType();
         object atalho = null;
         try
         {
@@ -110,8 +110,8 @@ static class Instalacao
         finally
         {
             // Both COM objects are released even if a property set or Save throws.
-            if (atalho != null) Marshal.FinalReleaseComObject(atalho);
-            Marshal.FinalReleaseComObject(shell);
+            if (atalho != null && Marshal.IsComObject(atalho)) Marshal.FinalReleaseComObject(atalho);
+            if (Marshal.IsComObject(shell)) Marshal.FinalReleaseComObject(shell);
         }
     }
 
