@@ -34,6 +34,10 @@ public class InstaladorTestes
             var r = amb.Rodar(Ambiente.Instalador, "/S", "/D=" + destino, "/SEMATALHOS", "/SEMREGISTRO");
             Assert.Equal(0, r.codigo);
             Assert.Equal(Path.Combine(destino, "CLP Lab.exe"), r.saida);
+
+            // A raiz também recebe a pasta "CLP Lab" (precisa de root, como o CI).
+            try { Assert.Equal("/CLP Lab/CLP Lab.exe", amb.Rodar(Ambiente.Instalador, "/S", "/D=/", "/SEMATALHOS", "/SEMREGISTRO").saida); }
+            finally { if (Directory.Exists("/CLP Lab")) Directory.Delete("/CLP Lab", true); }
         }
     }
 

@@ -1,3 +1,4 @@
+using System;
 using System.IO;
 using System.Threading;
 using Xunit;
@@ -48,10 +49,15 @@ public class LancadorTestes
     {
         using (var amb = new Ambiente())
         {
-            string exe = amb.Instalar();
+            // Pasta com acento, desinstalada num sistema brasileiro (ANSI 1252, OEM 850).
+            amb.Instalar("/D=" + Path.Combine(amb.Home, "Programação"));
+            string exe = Path.Combine(amb.Home, "Programação", "CLP Lab", "CLP Lab.exe");
             string progresso = Directory.CreateDirectory(Path.Combine(amb.Home, ".local", "share", "CLP Lab")).FullName;
             File.WriteAllText(Path.Combine(amb.Home, "CLP Lab.lnk"), "");
-            Assert.Equal(0, amb.Rodar(exe, "--desinstalar", "--silencioso").codigo);
+            string lcAll = Environment.GetEnvironmentVariable("LC_ALL");
+            Environment.SetEnvironmentVariable("LC_ALL", "pt_BR.UTF-8");
+            try { Assert.Equal(0, amb.Rodar(exe, "--desinstalar", "--silencioso").codigo); }
+            finally { Environment.SetEnvironmentVariable("LC_ALL", lcAll); }
             foreach (string atalho in new[] { "PLC Master.lnk", "CLP Lab.lnk", "Desktop/PLC Master.lnk" })
                 Assert.False(File.Exists(Path.Combine(amb.Home, atalho)), atalho);
             Assert.Null(amb.Valores("uninstall/clplab"));

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Text;
 using System.Windows.Forms;
@@ -34,6 +35,7 @@ internal static class Desinstalador
         }
 
         bool removerProgresso = false;
+        string progressoFicou = null; // pasta do progresso que não pôde ser apagada
         if (!silencioso)
         {
             var resp = MessageBox.Show(
@@ -69,7 +71,7 @@ internal static class Desinstalador
             string progresso = Path.Combine(local, Pasta);
             // This also deletes the browser profile, which lives in the same folder.
             try { if (Directory.Exists(progresso)) Directory.Delete(progresso, true); }
-            catch (IOException) { }
+            catch (IOException) { progressoFicou = progresso; }
         }
 
         // Doubling % stops cmd from expanding folder names as variables. The trailing backslash is
@@ -86,18 +88,20 @@ internal static class Desinstalador
             "rmdir \"" + pastaPrograma + "\"",
             "del /f /q \"%~f0\"",
         };
-        // The ANSI code page matches how cmd reads the file, so accented path characters come out
-        // right.
-        File.WriteAllLines(cmd, linhas, Encoding.Default);
+        // cmd reads the file in the OEM code page (850 in Brazil), so writing it in that one makes
+        // accented path characters come out right.
+        File.WriteAllLines(cmd, linhas, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
         var info = new ProcessStartInfo("cmd.exe", "/c \"\"" + cmd + "\"\"");
         info.CreateNoWindow = true;
         info.UseShellExecute = false;
         info.WindowStyle = ProcessWindowStyle.Hidden;
-        Process.Start(info);
 
+        // A mensagem vem antes do script: enquanto ela está aberta, o executável segue em uso.
         if (!silencioso)
-            MessageBox.Show("O " + Nome + " foi removido.", Nome,
+            MessageBox.Show("O " + Nome + " foi removido." + (progressoFicou == null ? "" :
+                "\n\nO seu progresso não pôde ser apagado (feche o " + Nome + " e apague a pasta):\n" + progressoFicou), Nome,
                 MessageBoxButtons.OK, MessageBoxIcon.Information);
+        Process.Start(info);
         return 0;
     }
 }

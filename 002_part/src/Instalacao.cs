@@ -16,7 +16,9 @@ static class Instalacao
     {
         // Aceita a pasta pai ("C:\Programas" -> "C:\Programas\CLP Lab"); se o usuário apontar direto
         // para a pasta "CLP Lab" (ou em uma pasta já existente), usa-a como está — evita "CLP Lab\CLP Lab".
-        destino = Path.GetFullPath(destino.Trim()).TrimEnd(Path.DirectorySeparatorChar);
+        destino = Path.GetFullPath(destino.Trim());
+        // A raiz do disco ("C:\") mantém a barra: sem ela, "C:" seria relativo à pasta atual.
+        if (destino != Path.GetPathRoot(destino)) destino = destino.TrimEnd(Path.DirectorySeparatorChar);
         // A parent folder gets "CLP Lab" appended, while a path already ending in that name is
         // used as is, so "C:\Programas" and "C:\Programas\CLP Lab" both end at "C:\Programas\CLP
         // Lab".

@@ -162,6 +162,7 @@ class JanelaInstalador : Form
             // the Image lives.
             MemoryStream memoria = new MemoryStream();
             s.CopyTo(memoria);
+            memoria.Position = 0;
             return Image.FromStream(memoria);
         }
     }
