@@ -79,7 +79,7 @@ internal static class Desinstalador
         string pastaPrograma = dir.TrimEnd('\\').Replace("%", "%%");
         string temp = Path.GetTempPath();
         // A GUID in the name keeps two uninstalls from sharing a script.
-        string cmd = Path.Combine(temp, "clplab-desinstalar-" + Guid.NewGuid().ToString("N") + ".cmd");
+        string script = Path.Combine(temp, "clplab-desinstalar-" + Guid.NewGuid().ToString("N") + ".cmd");
         string[] linhas = new[] {
             "@echo off",
             "ping -n 3 127.0.0.1 >nul",
@@ -90,8 +90,8 @@ internal static class Desinstalador
         };
         // cmd reads the file in the OEM code page (850 in Brazil), so writing it in that one makes
         // accented path characters come out right.
-        File.WriteAllLines(cmd, linhas, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
-        var info = new ProcessStartInfo("cmd.exe", "/c \"\"" + cmd + "\"\"");
+        File.WriteAllLines(script, linhas, Encoding.GetEncoding(CultureInfo.CurrentCulture.TextInfo.OEMCodePage));
+        var info = new ProcessStartInfo("cmd.exe", "/c \"\"" + script + "\"\"");
         info.CreateNoWindow = true;
         info.UseShellExecute = false;
         info.WindowStyle = ProcessWindowStyle.Hidden;

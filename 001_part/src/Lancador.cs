@@ -89,12 +89,12 @@ internal static class Lancador
                     @"SOFTWARE\Microsoft\Windows\CurrentVersion\App Paths\" + exe))
                 {
                     if (chave == null) continue;
-                    string minhaPasta = chave.GetValue("") as string;
-                    if (string.IsNullOrEmpty(minhaPasta)) continue;
+                    string caminho = chave.GetValue("") as string;
+                    if (string.IsNullOrEmpty(caminho)) continue;
                     // App Paths values are sometimes stored inside quotes, and File.Exists would
                     // fail on them.
-                    minhaPasta = minhaPasta.Trim('"');
-                    if (File.Exists(minhaPasta)) return minhaPasta;
+                    caminho = caminho.Trim('"');
+                    if (File.Exists(caminho)) return caminho;
                 }
             }
         }

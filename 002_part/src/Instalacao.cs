@@ -120,10 +120,9 @@ static class Instalacao
     /// <summary>Entrada em Programas e Recursos, apontando o desinstalador silencioso.</summary>
     static void Registrar(string destino, string exe)
     {
-        // Despite its name, kb holds bytes here; it is divided by 1024 only when written.
-        long kb = 0;
+        long bytes = 0;
         foreach (string arq in Directory.GetFiles(destino, "*", SearchOption.AllDirectories))
-            kb += new FileInfo(arq).Length;
+            bytes += new FileInfo(arq).Length;
 
         // The key is written under HKEY_CURRENT_USER, which a non-administrator can write, and is
         // overwritten on reinstall.
@@ -140,7 +139,7 @@ static class Instalacao
             chave.SetValue("NoModify", 1, RegistryValueKind.DWord);
             chave.SetValue("NoRepair", 1, RegistryValueKind.DWord);
             // EstimatedSize is in kilobytes: 5,242,880 bytes gives 5120.
-            chave.SetValue("EstimatedSize", (int)(kb / 1024), RegistryValueKind.DWord);
+            chave.SetValue("EstimatedSize", (int)(bytes / 1024), RegistryValueKind.DWord);
         }
     }
 }
