@@ -50,8 +50,7 @@ public class LancadorTestes
         using (var amb = new Ambiente())
         {
             // Pasta com acento, desinstalada num sistema brasileiro (ANSI 1252, OEM 850).
-            amb.Instalar("/D=" + Path.Combine(amb.Home, "Programação"));
-            string exe = Path.Combine(amb.Home, "Programação", "CLP Lab", "CLP Lab.exe");
+            string exe = amb.Instalar("/D=" + Path.Combine(amb.Home, "Programação"));
             string progresso = Directory.CreateDirectory(Path.Combine(amb.Home, ".local", "share", "CLP Lab")).FullName;
             File.WriteAllText(Path.Combine(amb.Home, "CLP Lab.lnk"), "");
             string lcAll = Environment.GetEnvironmentVariable("LC_ALL");
